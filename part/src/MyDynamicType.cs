@@ -16,20 +16,20 @@ public class MyDynamicType
         coes[5] = 1552;
         coes[6] = 8;
     }
-    public void o(String a, String b)
+    public void o(String name, String serial)
     {
-        long k = 's';
-        int tmp = 1;
-        foreach (char i in a)
+        long sum = 's';
+        int counter = 1;
+        foreach (char c in name)
         {
-            // tmp starts at 1, so the first character is weighted by coes[1], and the weights
+            // counter starts at 1, so the first character is weighted by coes[1], and the weights
             // cycle every seven characters.
-            k += Math.Abs(i * coes[(tmp++) % coes.Length]);
+            sum += Math.Abs(c * coes[(counter++) % coes.Length]);
         }
-        k += num1;
-        k -= num2;
+        sum += num1;
+        sum -= num2;
         // For "A": 115 + 65*12 + 6636321 - 1193046 = 5444170.
-        if (b == k.ToString())
+        if (serial == sum.ToString())
         {
             MessageBox.Show("Udało się", "ValleRex");
         }
