@@ -60,33 +60,33 @@ namespace serial_check_proc
             myTypeBuilder.DefineField("num2", typeof(int),
             FieldAttributes.Private);
 
-            System.Reflection.Emit.Label label1 = serialCheckMethodIL.DefineLabel();
-            System.Reflection.Emit.Label label2 = serialCheckMethodIL.DefineLabel();
-            System.Reflection.Emit.Label label3 = serialCheckMethodIL.DefineLabel();
+            System.Reflection.Emit.Label loopTest = serialCheckMethodIL.DefineLabel();
+            System.Reflection.Emit.Label loopBody = serialCheckMethodIL.DefineLabel();
+            System.Reflection.Emit.Label end = serialCheckMethodIL.DefineLabel();
             // All IL emitting
 
 
 
-            // long num4 = 115L;
-            serialCheckMethodIL.Emit(OpCodes.Ldc_I4_S, (115));
+            // long sum = 115L;
+            serialCheckMethodIL.Emit(OpCodes.Ldc_I4_S, 115);
             serialCheckMethodIL.Emit(OpCodes.Conv_I8);
             serialCheckMethodIL.Emit(OpCodes.Stloc_0);
-            // int num5 = 1;
+            // int counter = 1;
             serialCheckMethodIL.Emit(OpCodes.Ldc_I4_1);
             serialCheckMethodIL.Emit(OpCodes.Stloc_1);
 
-            // foreach (char c in value)
+            // foreach (char c in name)
             serialCheckMethodIL.Emit(OpCodes.Nop); // nop
-            serialCheckMethodIL.Emit(OpCodes.Ldarg_1); // value
+            serialCheckMethodIL.Emit(OpCodes.Ldarg_1); // name
             serialCheckMethodIL.Emit(OpCodes.Stloc_3);
             serialCheckMethodIL.Emit(OpCodes.Ldc_I4_0); // 0
             serialCheckMethodIL.Emit(OpCodes.Stloc_S, indexLocal);
             // The loop tests before the first pass, so an empty name adds nothing and the expected
             // serial is 115 + num1 - num2. A null name throws NullReferenceException at
             // get_Length.
-            serialCheckMethodIL.Emit(OpCodes.Br_S, label1);
-            serialCheckMethodIL.MarkLabel(label2);
-            serialCheckMethodIL.Emit(OpCodes.Ldloc_3); // value
+            serialCheckMethodIL.Emit(OpCodes.Br_S, loopTest);
+            serialCheckMethodIL.MarkLabel(loopBody);
+            serialCheckMethodIL.Emit(OpCodes.Ldloc_3); // name
             serialCheckMethodIL.Emit(OpCodes.Ldloc_S, indexLocal);
             // Locals 0 to 3 are addressed by the short Stloc/Ldloc forms, so their declaration
             // order (long, int, char, string) must not change; the index is local 4 and needs the
@@ -126,11 +126,11 @@ namespace serial_check_proc
             serialCheckMethodIL.Emit(OpCodes.Ldc_I4_1);
             serialCheckMethodIL.Emit(OpCodes.Add);
             serialCheckMethodIL.Emit(OpCodes.Stloc_S, indexLocal);
-            serialCheckMethodIL.MarkLabel(label1);
+            serialCheckMethodIL.MarkLabel(loopTest);
             serialCheckMethodIL.Emit(OpCodes.Ldloc_S, indexLocal);
             serialCheckMethodIL.Emit(OpCodes.Ldloc_3);
             serialCheckMethodIL.Emit(OpCodes.Callvirt, typeof(string).GetMethod("get_Length"));
-            serialCheckMethodIL.Emit(OpCodes.Blt_S, label2);
+            serialCheckMethodIL.Emit(OpCodes.Blt_S, loopBody);
 
             serialCheckMethodIL.Emit(OpCodes.Ldloc_0);
             serialCheckMethodIL.Emit(OpCodes.Ldarg_0);
@@ -144,7 +144,7 @@ namespace serial_check_proc
             serialCheckMethodIL.Emit(OpCodes.Conv_I8);
             serialCheckMethodIL.Emit(OpCodes.Sub);
             serialCheckMethodIL.Emit(OpCodes.Stloc_0);
-            // if (str == num4.ToString())
+            // if (serial == sum.ToString())
             serialCheckMethodIL.Emit(OpCodes.Ldarg_2);
             // Int64.ToString is an instance method on a value type, so it needs the local's
             // address rather than its value. Formatting uses the current culture, which affects
@@ -153,16 +153,16 @@ namespace serial_check_proc
             serialCheckMethodIL.Emit(OpCodes.Call, typeof(Int64).GetMethod("ToString", Type.EmptyTypes));
             // op_Equality compares ordinally; a null serial gives false instead of throwing.
             serialCheckMethodIL.Emit(OpCodes.Call, typeof(string).GetMethod("op_Equality"));
-            serialCheckMethodIL.Emit(OpCodes.Brfalse_S, label3); 
+            serialCheckMethodIL.Emit(OpCodes.Brfalse_S, end); 
 
 
-            serialCheckMethodIL.Emit(OpCodes.Ldstr, ("Udało się"));
-            serialCheckMethodIL.Emit(OpCodes.Ldstr, ("ElsatraCrackMe")); 
+            serialCheckMethodIL.Emit(OpCodes.Ldstr, "Udało się");
+            serialCheckMethodIL.Emit(OpCodes.Ldstr, "ElsatraCrackMe"); 
             serialCheckMethodIL.Emit(OpCodes.Call, typeof(MessageBox).GetMethod("Show", new Type[] { typeof(string), typeof(string) }));
             // MessageBox.Show returns a DialogResult that the method does not use; it is popped so
             // the stack is empty at Ret.
             serialCheckMethodIL.Emit(OpCodes.Pop);
-            serialCheckMethodIL.MarkLabel(label3);
+            serialCheckMethodIL.MarkLabel(end);
 
             
             serialCheckMethodIL.Emit(OpCodes.Ret);
